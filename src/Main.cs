@@ -34,9 +34,6 @@ namespace Trainee
 
         public Main()
         {
-            // Setup runs before the file is read, so the menu items it builds start from field
-            // defaults and live game state, not from the saved values loaded below.
-            Setup();
 			this.Tick += onTick;
             this.KeyDown += onKeyDown;
             scriptSettings = ScriptSettings.Load(@"scripts\trainee.ini");
@@ -52,6 +49,7 @@ namespace Trainee
             IsGodModEnabled = scriptSettings.GetValue<bool>("Saved", "IsGodModEnabled", false);
             NeverWanted = scriptSettings.GetValue<bool>("Saved", "NeverWanted", false);
             AutoSave = scriptSettings.GetValue<bool>("Saved", "AutoSave", false);
+            Setup();
         }
         /// <summary>
         /// Only the Saved section is written; the Keys and AddonPeds values are read but never
