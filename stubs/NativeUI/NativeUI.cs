@@ -112,7 +112,7 @@ namespace NativeUI
             Text = text;
         }
 
-        public string Text { get; set; }
+        public string Text { get; }
         internal virtual string Label => Text;
     }
 

@@ -58,7 +58,7 @@ namespace GTA
             Hash = Files.TryGetValue(name, out int hash) ? hash : name.GetHashCode();
         }
 
-        public Model(int hash)
+        internal Model(int hash)
         {
             Hash = hash;
             Name = Files.FirstOrDefault(f => f.Value == hash).Key ?? hash.ToString();
@@ -124,7 +124,7 @@ namespace GTA
         public Model Model { get; }
         public int Handle { get; }
         public int Health { get; set; }
-        public int MaxHealth { get; set; }
+        public int MaxHealth { get; }
         public Vector3 Position { get; set; }
         public float Heading { get; set; }
         public bool IsVisible { get; set; } = true;
@@ -205,7 +205,6 @@ namespace GTA
         public Weapon Give(WeaponHash hash, int ammo, bool equipNow, bool isAmmoLoaded)
         {
             if (!held.TryGetValue(hash, out Weapon weapon)) held[hash] = weapon = new Weapon(hash);
-            weapon.Ammo += ammo;
             if (equipNow) Current = weapon;
             return weapon;
         }
@@ -241,7 +240,6 @@ namespace GTA
         }
 
         public WeaponHash Hash { get; }
-        public int Ammo { get; set; }
         public bool InfiniteAmmo { get; set; }
         public bool InfiniteAmmoClip { get; set; }
         public HashSet<WeaponComponent> Components { get; } = new HashSet<WeaponComponent>();
