@@ -51,8 +51,8 @@ namespace NativeUI
             Subtitle = subtitle;
         }
 
-        public string Title { get; }
-        public string Subtitle { get; }
+        internal string Title { get; }
+        internal string Subtitle { get; }
         public bool Visible { get; set; }
         public List<UIMenuItem> MenuItems { get; } = new List<UIMenuItem>();
 

@@ -12,7 +12,7 @@ namespace GTA
     public enum VehicleHash { Adder = 100, Zentorno, Infernus, Banshee, Police }
     public enum WeaponHash { Unarmed, Pistol, SMG, AssaultRifle, PumpShotgun, SniperRifle }
     public enum WeaponComponent { Suppressor, Flashlight, ExtendedClip, Scope }
-    public enum VehicleSeat { Driver = -1, Passenger }
+    public enum VehicleSeat { Driver = -1 }
 
     public static class Game
     {
