@@ -74,10 +74,10 @@ namespace Trainee
             menuPool.Add(mainMenu);
 
             // Setup states
-            IsGodModEnabled = Game.Player.IsInvincible;
+            Game.Player.IsInvincible = IsGodModEnabled;
             // The field means hidden, so it is the inverse of IsVisible.
-            Invisible = !Game.Player.Character.IsVisible;
-            CanFlyWindshield = Game.Player.Character.CanFlyThroughWindscreen;
+            Game.Player.Character.IsVisible = !Invisible;
+            Game.Player.Character.CanFlyThroughWindscreen = CanFlyWindshield;
             
             // Player Menu
             PlayerMenu();
@@ -175,8 +175,8 @@ namespace Trainee
                     string s = Game.GetUserInput(50);
                     Model v = new Model(s);
                     v.Request(500);
-                    // Nothing spawns when the typed name is not a known, valid model.
-                    if (v.IsInCdImage && v.IsValid)
+                    // Nothing spawns when the typed name is not a known, valid vehicle model.
+                    if (v.IsInCdImage && v.IsValid && v.IsVehicle)
                     {
                         var veh = World.CreateVehicle(v, Game.Player.Character.Position, Game.Player.Character.Heading);
                         // Placed on the ground before the warp so the player enters a vehicle
@@ -224,7 +224,7 @@ namespace Trainee
             UIMenuItem resetHealth = new UIMenuItem("Reset Health");
             healthMenu.AddItem(resetHealth);
 
-            UIMenuCheckboxItem policeNotWanted = new UIMenuCheckboxItem("Never Wanted", false);
+            UIMenuCheckboxItem policeNotWanted = new UIMenuCheckboxItem("Never Wanted", NeverWanted);
             wantedMenu.AddItem(policeNotWanted);
 
             // Entries must stay in order 0 to 5: the selected index is written straight into the
@@ -516,7 +516,8 @@ namespace Trainee
             var playerModel = Game.Player;
             var playerPed = playerModel.Character;
             if (!playerPed.Exists()) return;
-            // This fires on any death or arrest, whatever model the player has.
+            // The three story characters keep their model; any other model is reset on death or arrest.
+            if (Array.Exists(new[] { "player_zero", "player_one", "player_two" }, name => new Model(name).Hash == playerPed.Model.Hash)) return;
             if (playerPed.IsDead || Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, playerModel.Handle, true))
             {
                 UI.Notify("AddonPeds - Turning player model to normal to avoid game crashes!");

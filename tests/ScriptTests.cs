@@ -281,8 +281,10 @@ namespace Trainee.Tests
         [Fact]
         public void SpawnByNameSpawnsOnlyKnownNames()
         {
-            Start(typed: "nosuchcar\nadder\n");
+            Start(typed: "nosuchcar\nplayer_one\nadder\n");
             Press(Spawning + " Down Return");
+            Assert.False(Ped.IsInVehicle());
+            Press("Return");
             Assert.False(Ped.IsInVehicle());
             Press("Return");
             Assert.Equal("adder", Ped.CurrentVehicle.Model.Name);
@@ -303,17 +305,20 @@ namespace Trainee.Tests
         [Fact]
         public void SaveNowKeepsHandWrittenSectionsAndTheNextStartReadsItBack()
         {
-            Start("[Keys]\nOpen=F5\n[AddonPeds]\nResetModel=false\n");
+            Start("[Keys]\nOpen=F5\n[AddonPeds]\nResetModel=false\n[Saved]\nInvisible=true\nCanFlyThroughWindscreen=false\n");
             Press("F5 Down Return Down Return Return");
-            Assert.DoesNotContain("[Saved]", File.ReadAllText(Ini));
+            Assert.DoesNotContain("InfiniteAmmo", File.ReadAllText(Ini));
             Press("Back Back Down Down Return Down Return");
             string ini = File.ReadAllText(Ini);
             Assert.Contains("InfiniteAmmo=True", ini);
             Assert.Contains("Open=F5", ini);
             Assert.Contains("ResetModel=false", ini);
+            Assert.Contains("Invisible=True", ini);
+            Assert.Contains("CanFlyThroughWindscreen=False", ini);
             Start();
             Assert.Contains("[x] Infinite Ammo", Press("F5 Down Return Down Return"));
             Assert.True(Ped.Weapons.Current.InfiniteAmmo);
+            Assert.False(Ped.IsVisible || Ped.CanFlyThroughWindscreen);
         }
 
         [Fact]
@@ -334,14 +339,18 @@ namespace Trainee.Tests
         }
 
         [Fact]
-        public void DeathOrArrestResetsTheModelToPlayerZero()
+        public void DeathOrArrestResetsTheModelToPlayerZeroButKeepsAStoryCharacter()
         {
             Start();
-            Player.ChangeModel("player_one");
+            Player.ChangeModel("a_m_y_hipster_01");
             Ped.Health = 0;
             Assert.Contains("Turning player model to normal", Press("None"));
             Assert.Equal("player_zero", Ped.Model.Name);
             Player.ChangeModel("player_one");
+            Ped.Health = 0;
+            Press("None");
+            Assert.Equal("player_one", Ped.Model.Name);
+            Player.ChangeModel("a_m_y_hipster_01");
             Player.IsBeingArrested = true;
             Press("None");
             Assert.Equal("player_zero", Ped.Model.Name);
@@ -351,10 +360,10 @@ namespace Trainee.Tests
         public void ResetModelOffKeepsTheModelOnDeath()
         {
             Start("[AddonPeds]\nResetModel=false\n");
-            Player.ChangeModel("player_one");
+            Player.ChangeModel("a_m_y_hipster_01");
             Ped.Health = 0;
             Press("None");
-            Assert.Equal("player_one", Ped.Model.Name);
+            Assert.Equal("a_m_y_hipster_01", Ped.Model.Name);
         }
     }
 }

@@ -71,6 +71,7 @@ namespace GTA
         public int Hash { get; }
         public bool IsInCdImage => Files.ContainsKey(Name);
         public bool IsValid => IsInCdImage;
+        public bool IsVehicle => Enum.IsDefined(typeof(VehicleHash), Hash);
         public bool IsLoaded => Loaded.Contains(Hash);
 
         public bool Request(int timeout)
@@ -183,7 +184,7 @@ namespace GTA
     {
         public static Vehicle CreateVehicle(Model model, Vector3 position, float heading)
         {
-            if (!model.IsInCdImage || !Enum.IsDefined(typeof(VehicleHash), model.Hash)) return null;
+            if (!model.IsInCdImage || !model.IsVehicle) return null;
             return new Vehicle(model) { Position = position, Heading = heading };
         }
     }
