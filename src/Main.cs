@@ -207,8 +207,8 @@ namespace Trainee
 
             UIMenu modelMenu = menuPool.AddSubMenu(playerMenu, "Model Options");
             UIMenu changeModelMenu = menuPool.AddSubMenu(modelMenu, "Change player model");
-            UIMenu thing_za_addons = menuPool.AddSubMenu(changeModelMenu, "AddonPeds");
-            if (!AddonEnabled) thing_za_addons.Visible = false;
+            UIMenu addonPedsMenu = menuPool.AddSubMenu(changeModelMenu, "AddonPeds");
+            if (!AddonEnabled) addonPedsMenu.Visible = false;
             
             UIMenu wantedMenu = menuPool.AddSubMenu(playerMenu, "Wanted Options");
 
@@ -218,8 +218,8 @@ namespace Trainee
             UIMenuCheckboxItem invisible_ = new UIMenuCheckboxItem("Invisible", Invisible);
             modelMenu.AddItem(invisible_);
                 
-            UIMenuCheckboxItem shieldwind = new UIMenuCheckboxItem("Can Fly Through the Windscreen", CanFlyWindshield);
-            modelMenu.AddItem(shieldwind);
+            UIMenuCheckboxItem flyThroughWindscreen = new UIMenuCheckboxItem("Can Fly Through the Windscreen", CanFlyWindshield);
+            modelMenu.AddItem(flyThroughWindscreen);
 
             UIMenuItem resetHealth = new UIMenuItem("Reset Health");
             healthMenu.AddItem(resetHealth);
@@ -266,11 +266,11 @@ namespace Trainee
                     {
                         // An entry without a Name element throws and ends the loop; entries added
                         // before it stay in the menu.
-                        thing_za_addons.AddItem(new UIMenuItem(item["Name"].InnerText));
+                        addonPedsMenu.AddItem(new UIMenuItem(item["Name"].InnerText));
                     }
                 }
                 catch { UI.Notify("Could not read AddonPeds XML list."); }
-                thing_za_addons.OnItemSelect += (sender, item, index) =>
+                addonPedsMenu.OnItemSelect += (sender, item, index) =>
                 {
                     // Each entry's text is used as the model name.
                     if (item == sender.MenuItems[index])
@@ -338,7 +338,7 @@ namespace Trainee
                     Game.Player.Character.IsVisible = !checked_;
 	                if (AutoSave) saveConfig();
                 }
-                if (item == shieldwind)
+                if (item == flyThroughWindscreen)
                 {
                     Game.Player.Character.CanFlyThroughWindscreen = checked_;
                     CanFlyWindshield = checked_;
@@ -513,12 +513,12 @@ namespace Trainee
         }
         private void ResetModel()
         {
-            var playerModel = Game.Player;
-            var playerPed = playerModel.Character;
+            var player = Game.Player;
+            var playerPed = player.Character;
             if (!playerPed.Exists()) return;
             // The three story characters keep their model; any other model is reset on death or arrest.
             if (Array.Exists(new[] { "player_zero", "player_one", "player_two" }, name => new Model(name).Hash == playerPed.Model.Hash)) return;
-            if (playerPed.IsDead || Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, playerModel.Handle, true))
+            if (playerPed.IsDead || Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, player.Handle, true))
             {
                 UI.Notify("AddonPeds - Turning player model to normal to avoid game crashes!");
                 // Waits a second before the swap instead of swapping at once.
@@ -526,7 +526,7 @@ namespace Trainee
                 ChangeModel("player_zero");
                 // Blocks this script, and with it the menus and onTick, until the player is alive
                 // and free again, so the swap is not repeated every tick during death or arrest.
-                while (playerModel.IsDead || Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, playerModel.Handle, true))
+                while (player.IsDead || Function.Call<bool>(Hash.IS_PLAYER_BEING_ARRESTED, player.Handle, true))
                 {
                     Script.Wait(0);
                 }
