@@ -193,7 +193,7 @@ namespace Trainee
                 {
                     // vhashes can be indexed directly because the vehicles list copies it
                     // one-to-one with nothing removed.
-                    var veh = World.CreateVehicle((Model)vhashes[vehicle_list.Index], Game.Player.Character.Position, Game.Player.Character.Heading);
+                    var veh = World.CreateVehicle(vhashes[vehicle_list.Index], Game.Player.Character.Position, Game.Player.Character.Heading);
                     veh.PlaceOnGround();
                     Game.Player.Character.Task.WarpIntoVehicle(veh, VehicleSeat.Driver);
                 }
@@ -388,7 +388,7 @@ namespace Trainee
                 Function.Call(Hash.SET_PLAYER_MODEL, Game.Player, model.Hash);
                 // Must follow SET_PLAYER_MODEL: Game.Player.Character is read again here and
                 // refers to the new ped, which gets its default component variation.
-                GTA.Native.Function.Call(GTA.Native.Hash.SET_PED_DEFAULT_COMPONENT_VARIATION, Game.Player.Character.Handle);
+                Function.Call(Hash.SET_PED_DEFAULT_COMPONENT_VARIATION, Game.Player.Character.Handle);
             }
             else
             {
